@@ -1,0 +1,22 @@
+using System;
+
+namespace ElnoRen.UnitsOfMeasure.Validator
+{
+    /// <summary>
+    /// Base for validation steps that report through a log, which is required.
+    /// </summary>
+    abstract class ValiditionTask
+    {
+        protected ILog Log { get; private set; }
+
+        protected ValiditionTask(ILog log)
+        {
+            if (log == null)
+            {
+                throw new ArgumentNullException("log");
+            }
+
+            Log = log;
+        }
+    }
+}
