@@ -64,7 +64,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
             return GetUnitFromAttribute(method.Region, method.ReturnTypeAttributes);
         }
         
-        public IUnresolvedUnit GetParameterUnit(IMethod method, IParameter parameter)
+        public IUnresolvedUnit GetParameterUnit(IParameterizedMember method, IParameter parameter)
         {
             return GetUnitFromAttribute(parameter.Region, parameter.Attributes);
         }

@@ -8,7 +8,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
         /// Units read here are unresolved and still need resolving before comparison.
         /// </summary>
         IUnresolvedUnit GetReturnUnit(IMethod method);
-        IUnresolvedUnit GetParameterUnit(IMethod method, IParameter parameter);
+        IUnresolvedUnit GetParameterUnit(IParameterizedMember method, IParameter parameter);
         IUnresolvedUnit GetMemberUnit(IMember member);
     }
 }

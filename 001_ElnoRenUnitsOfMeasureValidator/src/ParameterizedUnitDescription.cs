@@ -116,6 +116,10 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 		/// </summary>
 		private Unit ResolveUnit(ResolveStatus[] resolved, Unit[] resolvedInputs, Expression[] arguments, Unit targetUnit, DomRegion region, string dynamicUnitStr, IUnitParser localUnitParser)
 		{
+			if(arguments == null && ((targetUnit == null && dynamicUnitStr.Contains("@")) || valueReplaceRegex.IsMatch(dynamicUnitStr)))
+			{ // at a declaration the target and the values of a call are unknown => unit stays unresolved
+				return null;
+			}
 			if(targetUnit != null)
 			{
 				dynamicUnitStr = dynamicUnitStr.Replace("@", targetUnit.ToString()); // replace target unit

@@ -60,7 +60,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
       return CompareAndReturn(method.Region, UnitExtractors.Select(u => u.GetReturnUnit(method)));
     }
 
-    private IUnresolvedUnit GetParameterUnit(IMethod method, IParameter parameter)
+    private IUnresolvedUnit GetParameterUnit(IParameterizedMember method, IParameter parameter)
     {
       return CompareAndReturn(parameter.Region, UnitExtractors.Select(u => u.GetParameterUnit(method, parameter)));
     }
@@ -94,9 +94,8 @@ namespace ElnoRen.UnitsOfMeasure.Validator
         for (int i = 0; i < parameterizedMember.Parameters.Count; i++)
         {
           var parameter = parameterizedMember.Parameters[i];
-          // For a parameterized member that is not an IMethod, such as an indexer, method is null
-          // here.
-          parameterUnits[i] = GetParameterUnit(method, parameter);
+          // A parameter is looked up on its member, which for an indexer is not an IMethod.
+          parameterUnits[i] = GetParameterUnit(parameterizedMember, parameter);
         }
 
         return new ParameterizedUnitDescription(Log, unitInference, unitParser, parameterizedMember, returnUnit, parameterUnits);

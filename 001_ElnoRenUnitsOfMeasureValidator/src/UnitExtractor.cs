@@ -19,12 +19,11 @@ namespace ElnoRen.UnitsOfMeasure.Validator
     private readonly IUnitDescriptionProvider unitDescriptionProvider;
 
     /// <summary>
-    /// Matches a comment that begins with a unit in square brackets, optionally followed by
-    /// whitespace and free text; for example " [m/s] speed" gives "m/s". Comments without leading
-    /// spaces never match.
+    /// Matches a comment that begins, after optional whitespace, with a unit in square brackets,
+    /// optionally followed by whitespace and free text; for example " [m/s] speed" gives "m/s".
     /// </summary>
     private readonly Regex commentRegex =
-      new Regex(@"^  \[ (?<unit> .*?) \]  (\s.*)?  $", RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
+      new Regex(@"^ \s* \[ (?<unit> .*?) \]  (\s.*)?  $", RegexOptions.Compiled | RegexOptions.IgnorePatternWhitespace);
 
     public UnitExtractor(ILog log, SharedElementScope sharedElementScope, IUnitParser unitParser,
                          IUnitDescriptionProvider unitDescriptionProvider) : base(log)
@@ -129,7 +128,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
         {
           // Assumes the description has one argument unit per declared parameter; a shorter array
           // throws here.
-          var resolveResults = sharedElement.UnitDescription.Resolve(node);
+          var resolveResults = sharedElement.UnitDescription.Resolve(node, null, null);
           AstNodeCollection<ParameterDeclaration> parameterDeclarations = null;
           if (methodDeclaration != null)
           {

@@ -129,7 +129,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
               }
               catch (FormatException)
               {
-                log.LogError(attribute.PositionalArguments[2].GetDefinitionRegion(), Language.BelriFen.CouldNotParseUnitStringX0, definition);
+                log.LogError(attribute.Region, Language.BelriFen.CouldNotParseUnitStringX0, definition);
               }
             }
             else
@@ -155,7 +155,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 
         var projectContent = (IProjectContent) new CSharpProjectContent();
 
-        var dict = new Dictionary<IParsedFile, CompilationUnit>();
+        var dict = new Dictionary<IUnresolvedFile, SyntaxTree>();
         foreach (var file in files)
         {
           // If any file has syntax errors, validation stops quietly; nothing is logged and Success
@@ -196,7 +196,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
         // populated before the parallel validation starts.
         foreach (var parsedFile in projectContent.Files)
         {
-          var astResolver = new CSharpAstResolver(compilation, dict[parsedFile], (CSharpParsedFile) parsedFile);
+          var astResolver = new CSharpAstResolver(compilation, dict[parsedFile], (CSharpUnresolvedFile) parsedFile);
           astResolver.ApplyNavigator(unitExtractor);
         }
 

@@ -58,7 +58,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
       for (var i = 0; i < assemblyPaths.Length; i++)
       {
         // Tries a cache lookup first; entries still null afterwards are loaded in parallel.
-        projectContents[i] = assemblyCache.Get(assemblyIdentifiers[i]);
+        projectContents[i] = assemblyCache.Get(assemblyIdentifiers[i], null, false);
       }
 
       Parallel.ForEach(projectContents.Select((value, index) => new
@@ -78,7 +78,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
     }
 
 
-    private static KeyValuePair<IParsedFile, CompilationUnit> ParseFile(string file)
+    private static KeyValuePair<IUnresolvedFile, SyntaxTree> ParseFile(string file)
     {
       using (FileStream stream = File.OpenRead(file))
       {
@@ -86,17 +86,17 @@ namespace ElnoRen.UnitsOfMeasure.Validator
         var parsedUnit = parser.Parse(stream, file);
         var parsedFile = parsedUnit.ToTypeSystem();
 
-        return new KeyValuePair<IParsedFile, CompilationUnit>(parsedFile, parsedUnit);
+        return new KeyValuePair<IUnresolvedFile, SyntaxTree>(parsedFile, parsedUnit);
       }
     }
-    private readonly CachedFactory<string, string, KeyValuePair<IParsedFile, CompilationUnit>> parsedFileCache =
-      new CachedFactory<string, string, KeyValuePair<IParsedFile, CompilationUnit>>(ParseFile, 4, TimeSpan.FromMinutes(5));
+    private readonly CachedFactory<string, string, KeyValuePair<IUnresolvedFile, SyntaxTree>> parsedFileCache =
+      new CachedFactory<string, string, KeyValuePair<IUnresolvedFile, SyntaxTree>>(ParseFile, 4, TimeSpan.FromMinutes(5));
 
     /// <summary>
     /// Reads and parses every file on each call, in parallel; the result keeps the order of
     /// filePaths.
     /// </summary>
-    public KeyValuePair<IParsedFile, CompilationUnit>[] ParseFiles(string[] filePaths)
+    public KeyValuePair<IUnresolvedFile, SyntaxTree>[] ParseFiles(string[] filePaths)
     {
       if (filePaths == null)
       {

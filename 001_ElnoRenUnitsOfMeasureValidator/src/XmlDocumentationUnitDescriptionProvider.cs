@@ -51,7 +51,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 			return GetEnclosedUnit(method, "<returns>", "</returns>");
 		}
 
-		public IUnresolvedUnit GetParameterUnit(IMethod method, IParameter parameter)
+		public IUnresolvedUnit GetParameterUnit(IParameterizedMember method, IParameter parameter)
 		{
 			// Selects the param tag of this parameter by name, so other parameters' brackets are
 			// not matched.
