@@ -42,6 +42,10 @@ namespace ElnoRen.UnitsOfMeasure.Tests
       return UnitValidation.CreateNewContext(parser);
     }
 
+    /// <summary>
+    /// Each source is written after a using of the units library, which stands on the line of the
+    /// source's opening quote: that line is line 1.
+    /// </summary>
     internal static string[] WriteSources(params string[] sources)
     {
       var directory = Path.Combine(Path.GetTempPath(), "units-" + Guid.NewGuid().ToString("N"));
@@ -57,8 +61,7 @@ namespace ElnoRen.UnitsOfMeasure.Tests
     internal static readonly string[] References = { typeof(Unit).Assembly.Location };
 
     /// <summary>
-    /// The errors as "line: message", sorted; the line of "@\"" is line 1, where a using of the units
-    /// library is written.
+    /// The errors as "line: message", sorted.
     /// </summary>
     static List<string> Errors(params string[] sources)
     {
