@@ -16,7 +16,7 @@ namespace ElnoRen.UnitsOfMeasure
     /// </summary>
     private const double FactorTolerance = 1e-12;
 
-    private static readonly Unit dimensionless = new Unit(1, new SortedDictionary<string, int>(StringComparer.Ordinal));
+    private static readonly Unit dimensionless = FromFactor(1);
 
     private readonly double factor;
     private readonly SortedDictionary<string, int> exponents;
