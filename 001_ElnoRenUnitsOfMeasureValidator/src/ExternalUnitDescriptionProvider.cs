@@ -48,7 +48,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 				this.MemberName = attribute.PositionalArguments[0].ConstantValue as String;
 				var parameterTypesStr = GetNamedArgumentValue(attribute, "Overloading");
 				if(parameterTypesStr != null)
-					this.parameterTypes = parameterTypesStr.Split(',');
+					this.parameterTypes = parameterTypesStr.Split(',').Select(t => t.Trim()).ToArray();
 				var resultUnitStr = GetNamedArgumentValue(attribute, "ResultUnit");
 				this.ResultUnit = ParseUnresolvedUnitString(resultUnitStr, unitParser, attribute.Region, log);
 				var parameterUnitsStr = GetNamedArgumentValue(attribute, "ParameterUnits");

@@ -139,6 +139,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 				 }
 				 else if(resolved[index] == ResolveStatus.NotResolved)
 				 {
+					 resolved[index] = ResolveStatus.Resolving;
 					 resolvedInputs[index] = ResolveUnit(index, resolved, resolvedInputs, arguments, targetUnit, region, localUnitParser);
 					 resolved[index] = ResolveStatus.Resolved;
 				 }

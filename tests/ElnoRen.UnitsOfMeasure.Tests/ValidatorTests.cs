@@ -145,6 +145,7 @@ class Vector
   [return: DynamicUnit(""[unit]"")] static double Convert(double value, [UnitString(UnderlayingUnitConstraint = ""m"")] string unit) { return value; }
   [return: DynamicUnit(""{a}"")] static double Loop([DynamicUnit(""{b}"")] double a, [DynamicUnit(""{a}"")] double b) { return a; }
   [return: DynamicUnit(""{missing}"")] static double Missing(double a) { return a; }
+  [return: DynamicUnit(""{a}"")] static double NestedLoop([DynamicUnit(""{b}"")] double a, [DynamicUnit(""{b}"")] double b) { return a; }
   void M()
   {
     double len; // [m]
@@ -160,14 +161,15 @@ class Vector
 }");
       Assert.Equal(new[]
                      {
-                       "15: m expected but get m^2",
-                       "17: m expected but get m^2",
-                       "18: m expected but get km",
-                       "19: Underlaying unit constraint fails, \"[unit]\" : \"m\" is not \"s\" :m",
-                       "19: m expected but get s",
+                       "16: m expected but get m^2",
+                       "18: m expected but get m^2",
+                       "19: m expected but get km",
+                       "20: Underlaying unit constraint fails, \"[unit]\" : \"m\" is not \"s\" :m",
+                       "20: m expected but get s",
                        "7: Reference loop to \"{a}\" found",
                        "8: Could not parse unit string \"{missing}\"",
                        "8: Referenced parameter \"missing\" not found",
+                       "9: Reference loop to \"{b}\" found",
                      }, errors);
     }
 
@@ -176,6 +178,7 @@ class Vector
     {
       var errors = Errors(@"
 [assembly: UnitDescription(""System.Math.Abs"", Overloading = ""System.Double"", ResultUnit = ""{0}"", ParameterUnits = """")]
+[assembly: UnitDescription(""System.Math.Max"", Overloading = ""System.Double, System.Double"", ResultUnit = ""{0}"", ParameterUnits = "","")]
 [assembly: UnitDescription(""System.Math.PI"", ResultUnit = ""s"")]", @"
 class C
 {
@@ -185,9 +188,10 @@ class C
     len = System.Math.Abs(len);
     len = System.Math.Abs(System.Math.PI);
     len = System.Math.Abs(-2);
+    len = System.Math.Max(System.Math.PI, len);
   }
 }");
-      Assert.Equal(new[] { "8: m expected but get s", "9: m expected but get 1" }, errors);
+      Assert.Equal(new[] { "10: m expected but get s", "8: m expected but get s", "9: m expected but get 1" }, errors);
     }
 
     [Fact]
