@@ -45,12 +45,15 @@ namespace ElnoRen.UnitsOfMeasure.Validator
                 {
                     // Only the first caller for a key registers an event; later callers wait on it
                     // instead of calling the factory again.
-                    ManualResetEvent e;
+                    ManualResetEvent e = null;
                     
                     bool shouldCreateElement;
                     lock (pendingKeys)
                     {
-                        shouldCreateElement = !pendingKeys.TryGetValue(key, out e);
+                        // The first caller may have stored its element and left pendingKeys since
+                        // the lookup above.
+                        lock (cachedElements) { cachedElements.TryGetValue(key, out element); }
+                        shouldCreateElement = element == null && !pendingKeys.TryGetValue(key, out e);
                         if (shouldCreateElement)
                         {
                             e = new ManualResetEvent(false);
@@ -58,7 +61,11 @@ namespace ElnoRen.UnitsOfMeasure.Validator
                         }
                     }
 
-                    if (!shouldCreateElement)
+                    if (element != null)
+                    {
+                        element.Use(currentGeneration);
+                    }
+                    else if (!shouldCreateElement)
                     {
                         e.WaitOne();
                         lock (cachedElements)
