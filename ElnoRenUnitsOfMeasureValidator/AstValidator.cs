@@ -32,7 +32,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 		{
 			var r = unitInference.InfereUnit(node);
 			if(!expectedUnit.Equals(r))
-				LogHelper.LogError(Log,  node.GetRegion(), BelriFen.X0ExpectedButGetX1, expectedUnit, r);
+				LogHelper.LogError(Log,  node.GetRegion(), Messages.X0ExpectedButGetX1, expectedUnit, r);
 		}
 
 		/// <summary>

@@ -37,7 +37,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
                     // null.
                     if (unit == null)
                     {
-                        LogHelper.LogWarning(Log, region, Language.BelriFen.CouldNotParseUnitStringX0, unitString);
+                        LogHelper.LogWarning(Log, region, Language.Messages.CouldNotParseUnitStringX0, unitString);
                     }
 
                     return new StaticUnit(unit);

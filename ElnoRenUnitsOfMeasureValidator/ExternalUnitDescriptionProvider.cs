@@ -89,7 +89,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 					var resolvedUnits = unitParser.TryParse(str);
 					if(resolvedUnits == null)
 					{
-						LogHelper.LogError(log,  region, BelriFen.CouldNotParseUnitStringX0, str);
+						LogHelper.LogError(log,  region, Messages.CouldNotParseUnitStringX0, str);
 						return null;
 					}
 					return new StaticUnit(resolvedUnits);

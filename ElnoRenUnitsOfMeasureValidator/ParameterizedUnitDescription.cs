@@ -69,7 +69,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 			for(int i = 0; i < parameters.Length; ++i)
 				if(parameters[i].Name == parameter || i.ToString(CultureInfo.InvariantCulture) == parameter)
 					return i;
-			LogHelper.LogError(Log,  region, BelriFen.ReferencedParameterX0NotFound, parameter);
+			LogHelper.LogError(Log,  region, Messages.ReferencedParameterX0NotFound, parameter);
 			return -1;
 		}
 
@@ -134,7 +134,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 				 // itself, directly or through other parameters.
 				 if(resolved[index] == ResolveStatus.Resolving)
 				 {                                                                          // loop detected
-					 LogHelper.LogError(Log, region, BelriFen.ReferenceLoopToX0Found, m.Value);// throw error
+					 LogHelper.LogError(Log, region, Messages.ReferenceLoopToX0Found, m.Value);// throw error
 					 return m.Value;
 				 }
 				 else if(resolved[index] == ResolveStatus.NotResolved)
@@ -158,7 +158,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 				 var pe = arguments[index] as PrimitiveExpression;
 				 if(pe == null || pe.Value == null)
 				 {
-					 LogHelper.LogError(Log, arguments[index].GetRegion(), BelriFen.BadArgumentForDynamicUnitParameterX0, arguments[index]); // Only primitives are allowed
+					 LogHelper.LogError(Log, arguments[index].GetRegion(), Messages.BadArgumentForDynamicUnitParameterX0, arguments[index]); // Only primitives are allowed
 					 return m.Value;
 				 }
 				 var unitStringAttribute = parameters[index].Attributes.FirstOrDefault(a => a.AttributeType.FullName == typeof(UnitStringAttribute).FullName);
@@ -175,7 +175,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 							 var constraint = ResolveUnit(resolved, resolvedInputs, arguments, targetUnit, arguments[index].GetRegion(), underlayingUnitConstraintValue, localUnitParser);
 							 var unit = ResolveUnit(resolved, resolvedInputs, arguments, targetUnit, arguments[index].GetRegion(), pe.Value.ToString(), localUnitParser);
 							 if(unit != null && !unit.IsUnit(constraint))
-								 LogHelper.LogError(Log, arguments[index].GetRegion(), BelriFen.UnderlayingUnitConstraintFailsX0X1IsNotX2X3, m.Value, unit, underlayingUnitConstraintValue, constraint);
+								 LogHelper.LogError(Log, arguments[index].GetRegion(), Messages.UnderlayingUnitConstraintFailsX0X1IsNotX2X3, m.Value, unit, underlayingUnitConstraintValue, constraint);
 						 }
 					 }
 				 }
@@ -185,7 +185,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 			var u = UnitParserExtension.TryParse(localUnitParser, dynamicUnitStr);
 			if(u == null)
 			{ // error during parsing => no unit found: Fatal
-				LogHelper.LogError(Log, region, BelriFen.CouldNotParseUnitStringX0, dynamicUnitStr);
+				LogHelper.LogError(Log, region, Messages.CouldNotParseUnitStringX0, dynamicUnitStr);
 			}
 			return u;
 		}

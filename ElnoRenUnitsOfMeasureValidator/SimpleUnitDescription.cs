@@ -91,7 +91,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
                 {
                     // A parse failure is logged but a result with a null unit is still stored,
                     // which callers treat as dimensionless.
-                    LogHelper.LogError(Log, dynamicUnit.Region, Language.BelriFen.CouldNotParseUnitStringX0, unitString);
+                    LogHelper.LogError(Log, dynamicUnit.Region, Language.Messages.CouldNotParseUnitStringX0, unitString);
                 }
                 result = new UnitResolveResult(unit);
 

@@ -49,7 +49,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
         }
         else if (!result.Equals(unit))
         {
-          Log.LogError(region, Language.BelriFen.DifferentUnitsForSameElementX0X1, result, unit);
+          Log.LogError(region, Language.Messages.DifferentUnitsForSameElementX0X1, result, unit);
         }
       }
       return result;

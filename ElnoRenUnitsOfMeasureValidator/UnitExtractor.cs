@@ -70,7 +70,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 
         if (unit == null)
         {
-          Log.LogError(comment.GetRegion(), Language.BelriFen.CouldNotParseUnitStringX0, unitString);
+          Log.LogError(comment.GetRegion(), Language.Messages.CouldNotParseUnitStringX0, unitString);
         }
 
         return unit;

@@ -79,11 +79,11 @@ namespace ElnoRen.UnitsOfMeasure.Validator
                         // subtraction message.
                         if (expression.Operator == BinaryOperatorType.Add)
 	                    {
-		                    messageText = Language.BelriFen.CannotAddDifferentUnitsX0X1;
+		                    messageText = Language.Messages.CannotAddDifferentUnitsX0X1;
 	                    }
                         else
 	                    {
-                            messageText = Language.BelriFen.CannotSubstractDifferentUnitsX0X1;
+                            messageText = Language.Messages.CannotSubstractDifferentUnitsX0X1;
 	                    }
                         
                         LogHelper.LogError(Log, expression.GetRegion(), messageText, left, right);

@@ -46,7 +46,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
       var unitValidation = new UnitValidation(files, assemblies, log, (UnitValidationContext) context);
       stopwatch.Stop();
 
-      log.LogMessage(string.Format(Language.BelriFen.ProcessingTimeX0, stopwatch.Elapsed));
+      log.LogMessage(string.Format(Language.Messages.ProcessingTimeX0, stopwatch.Elapsed));
 
       return unitValidation.Success;
     }
@@ -108,11 +108,11 @@ namespace ElnoRen.UnitsOfMeasure.Validator
             // description error is logged.
             if (description == null)
             {
-              log.LogError(attribute.Region, Language.BelriFen.UnitNameCannotBeNullForX0, attribute);
+              log.LogError(attribute.Region, Language.Messages.UnitNameCannotBeNullForX0, attribute);
             }
             else if (symbol == null)
             {
-              log.LogError(attribute.Region, Language.BelriFen.UnitAbbreviationCannotBeNullForX0, attribute);
+              log.LogError(attribute.Region, Language.Messages.UnitAbbreviationCannotBeNullForX0, attribute);
             }
             else if (attribute.PositionalArguments.Count == 3)
             {  
@@ -129,7 +129,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
               }
               catch (FormatException)
               {
-                log.LogError(attribute.Region, Language.BelriFen.CouldNotParseUnitStringX0, definition);
+                log.LogError(attribute.Region, Language.Messages.CouldNotParseUnitStringX0, definition);
               }
             }
             else

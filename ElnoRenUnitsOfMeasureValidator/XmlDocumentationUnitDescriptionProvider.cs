@@ -36,7 +36,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 					var resolvedUnits = unitParser.TryParse(unitStr);
 					if(resolvedUnits == null)
 					{
-						LogHelper.LogError(Log,  member.Region, BelriFen.CouldNotParseUnitStringX0, unitStr);
+						LogHelper.LogError(Log,  member.Region, Messages.CouldNotParseUnitStringX0, unitStr);
 					}
 					// A StaticUnit is returned even when parsing failed, so it can carry a null
 					// unit after the error is logged.
