@@ -8,7 +8,7 @@ using ElnoRen.UnitsOfMeasure.Validator.Language;
 
 namespace ElnoRen.UnitsOfMeasure.Validator
 {
-	class AstValidator : ValiditionTask, IAstValidator
+	class AstValidator : ValidationTask, IAstValidator
 	{
 		/// <summary>
 		/// A comment with exactly this text beside an expression skips its unit check.

@@ -7,7 +7,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
     /// <summary>
     /// Reads unit attributes on methods, parameters and members; the first matching attribute wins.
     /// </summary>
-    class AttributeUnitDescriptionProvider : ValiditionTask, IUnitExtractor
+    class AttributeUnitDescriptionProvider : ValidationTask, IUnitExtractor
     {
         private readonly IUnitParser unitParser;
 

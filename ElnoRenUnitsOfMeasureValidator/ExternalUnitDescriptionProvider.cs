@@ -12,7 +12,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 	/// Reads UnitDescriptionAttribute entries from referenced assemblies to give units to members
 	/// whose source is not analysed.
 	/// </summary>
-	class ExternalUnitDescriptionProvider : ValiditionTask, IUnitDescriptionProvider
+	class ExternalUnitDescriptionProvider : ValidationTask, IUnitDescriptionProvider
 	{
 		readonly IUnitInference unitInference;
 		readonly IUnitParser unitParser;

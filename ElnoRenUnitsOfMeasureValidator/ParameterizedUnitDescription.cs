@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 namespace ElnoRen.UnitsOfMeasure.Validator
 {
 	// resolves: (Static Unit, Dynamic Unit) x Unit -> Unit
-	class ParameterizedUnitDescription : ValiditionTask, IUnitDescription
+	class ParameterizedUnitDescription : ValidationTask, IUnitDescription
 	{
 		/// <summary>
 		/// Tracks each parameter while its unit is resolved, so that a parameter reached again

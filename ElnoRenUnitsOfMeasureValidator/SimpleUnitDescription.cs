@@ -9,7 +9,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
     /// Describes the unit of a symbol, either fixed or built from a template with "@" replaced per
     /// use.
     /// </summary>
-    class SimpleUnitDescription : ValiditionTask, IUnitDescription
+    class SimpleUnitDescription : ValidationTask, IUnitDescription
     {
         private readonly UnitResolveResult cachedResult;
         private readonly DynamicUnit dynamicUnit;

@@ -10,7 +10,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
   /// Asks every extractor for the same element's unit; the first non-null answer wins, and any
   /// answer that differs from it is logged as an error.
   /// </summary>
-  internal class SplittedUnitDescriptionProvider : ValiditionTask, IUnitDescriptionProvider
+  internal class SplittedUnitDescriptionProvider : ValidationTask, IUnitDescriptionProvider
   {
     private readonly IUnitInference unitInference;
     private readonly IUnitParser unitParser;

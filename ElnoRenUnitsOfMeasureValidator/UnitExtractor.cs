@@ -12,7 +12,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
   /// Walks the resolved syntax tree, attaches shared elements and resolve results to nodes, and
   /// gives units to locals, members and parameters.
   /// </summary>
-  internal class UnitExtractor : ValiditionTask, IResolveVisitorNavigator
+  internal class UnitExtractor : ValidationTask, IResolveVisitorNavigator
   {
     private readonly IUnitParser unitParser;
     private readonly SharedElementScope sharedElementScope;

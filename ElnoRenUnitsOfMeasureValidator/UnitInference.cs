@@ -13,7 +13,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
     /// Works out the unit of an expression tree and reports mismatched units in sums, differences
     /// and comparisons.
     /// </summary>
-    internal class UnitInference : ValiditionTask, IUnitInference
+    internal class UnitInference : ValidationTask, IUnitInference
     {
         private readonly IArgumentsFinder argumentsFinder;
 

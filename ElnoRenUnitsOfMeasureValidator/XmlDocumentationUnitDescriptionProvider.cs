@@ -8,7 +8,7 @@ using ICSharpCode.NRefactory.Documentation;
 namespace ElnoRen.UnitsOfMeasure.Validator
 {
 	// Reads the xml documentation extracting unit informations
-	class XmlDocumentationUnitDescriptionProvider : ValiditionTask, IUnitExtractor
+	class XmlDocumentationUnitDescriptionProvider : ValidationTask, IUnitExtractor
 	{
 		readonly IUnitParser unitParser;
 		/// <summary>

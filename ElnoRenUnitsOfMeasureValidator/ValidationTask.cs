@@ -5,11 +5,11 @@ namespace ElnoRen.UnitsOfMeasure.Validator
     /// <summary>
     /// Base for validation steps that report through a log, which is required.
     /// </summary>
-    abstract class ValiditionTask
+    abstract class ValidationTask
     {
         protected ILog Log { get; private set; }
 
-        protected ValiditionTask(ILog log)
+        protected ValidationTask(ILog log)
         {
             if (log == null)
             {
