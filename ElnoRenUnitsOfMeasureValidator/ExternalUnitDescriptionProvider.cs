@@ -134,14 +134,14 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 		public IUnitDescription GetUnitDescription(IMember member)
 		{
 			// The first matching attribute wins, so list order decides among duplicates.
-			foreach(var attribute in unitDescriptions)
+			foreach(var unitDescription in unitDescriptions)
 			{
-				if(attribute.CanApplyTo(member))
+				if(unitDescription.CanApplyTo(member))
 				{
 					// Without parameter units the member is described by its result unit alone.
-					if(attribute.ParameterUnits.Length == 0)
-						return new SimpleUnitDescription(this.Log, attribute.ResultUnit, unitInference, unitParser);
-					return new ParameterizedUnitDescription(this.Log, unitInference, unitParser, member as IParameterizedMember, attribute.ResultUnit, attribute.ParameterUnits);
+					if(unitDescription.ParameterUnits.Length == 0)
+						return new SimpleUnitDescription(this.Log, unitDescription.ResultUnit, unitInference, unitParser);
+					return new ParameterizedUnitDescription(this.Log, unitInference, unitParser, member as IParameterizedMember, unitDescription.ResultUnit, unitDescription.ParameterUnits);
 				}
 			}
 			return null;

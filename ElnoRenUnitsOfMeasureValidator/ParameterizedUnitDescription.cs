@@ -216,7 +216,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 						targetUnit = unitInference.InfereUnit(target); // infere the unit of the target for replacment of '@'
 					}
 
-					var l = unitParser;
+					var localUnitParser = unitParser;
 					if(arguments == null)
 					{ // Parser given units like "{v}" or "{0}" to unit registry
 						// Without arguments a fresh parser gets every parameter registered under
@@ -246,7 +246,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 						// The original parser stays as a fallback for units the fresh registry
 						// lacks.
 						cp.UnitParsers.Add(unitParser);
-						l = cp; // Add old parser to the created unit parser as a fallback to modify registry
+						localUnitParser = cp; // Add old parser to the created unit parser as a fallback to modify registry
 					}
 
 					for(int i = 0; i < parameterUnits.Length; ++i)
@@ -256,13 +256,13 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 							// Marked Resolving before recursing so a loop back to this parameter
 							// is caught in the regex callback.
 							resolved[i] = ResolveStatus.Resolving;
-							resolvedInputs[i] = ResolveUnit(i, resolved, resolvedInputs, arguments, targetUnit, dr, l);
+							resolvedInputs[i] = ResolveUnit(i, resolved, resolvedInputs, arguments, targetUnit, dr, localUnitParser);
 							resolved[i] = ResolveStatus.Resolved;
 						}
 					}
 					// The result unit is resolved last, after every parameter, so it can use all
 					// their units.
-					resultUnit = ResolveUnit(-1, resolved, resolvedInputs, arguments, targetUnit, dr, l);
+					resultUnit = ResolveUnit(-1, resolved, resolvedInputs, arguments, targetUnit, dr, localUnitParser);
 				}
 				result = new UnitResolveResult(resultUnit, resolvedInputs);
 				if(context != null)

@@ -97,10 +97,10 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 
     public void Resolved(AstNode node, ResolveResult result)
     {
-      bool changed;
+      bool isNew;
       // The out flag tells whether this result created a new shared element; only then is a
       // member's unit description computed, so each member is described once.
-      var sharedElement = sharedElementScope.GetSharedElement(result, out changed);
+      var sharedElement = sharedElementScope.GetSharedElement(result, out isNew);
 
       if (sharedElement != null)
       {
@@ -113,7 +113,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
           // there is no unit comment.
           sharedElement.UnitDescription = GetUnitForLocalElement((VariableDeclarationStatement) node.Parent);
         }
-        else if (changed)
+        else if (isNew)
         {
           var memberResolveResult = result as MemberResolveResult;
           if (memberResolveResult != null)

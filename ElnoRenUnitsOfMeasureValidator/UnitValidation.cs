@@ -149,14 +149,14 @@ namespace ElnoRen.UnitsOfMeasure.Validator
     {
       try
       {
-        var unressolvedAssemblies = unitValidationContext.GetProjectReferences(this.referencedAssemblies);
+        var unresolvedAssemblies = unitValidationContext.GetProjectReferences(this.referencedAssemblies);
 
-        var files = unitValidationContext.ParseFiles(this.files);
+        var parsedFiles = unitValidationContext.ParseFiles(this.files);
 
         var projectContent = (IProjectContent) new CSharpProjectContent();
 
-        var dict = new Dictionary<IUnresolvedFile, SyntaxTree>();
-        foreach (var file in files)
+        var syntaxTrees = new Dictionary<IUnresolvedFile, SyntaxTree>();
+        foreach (var file in parsedFiles)
         {
           // If any file has syntax errors, validation stops quietly; nothing is logged and Success
           // stays true.
@@ -164,11 +164,11 @@ namespace ElnoRen.UnitsOfMeasure.Validator
           {
             return;
           }
-          dict.Add(file.Key, file.Value);
+          syntaxTrees.Add(file.Key, file.Value);
           projectContent = projectContent.UpdateProjectContent(null, file.Key);
         }
 
-        projectContent = projectContent.AddAssemblyReferences(unressolvedAssemblies);
+        projectContent = projectContent.AddAssemblyReferences(unresolvedAssemblies);
         var compilation = projectContent.CreateCompilation();
 
         // Assembly units must be registered before any extractor parses unit strings that use
@@ -196,12 +196,12 @@ namespace ElnoRen.UnitsOfMeasure.Validator
         // populated before the parallel validation starts.
         foreach (var parsedFile in projectContent.Files)
         {
-          var astResolver = new CSharpAstResolver(compilation, dict[parsedFile], (CSharpUnresolvedFile) parsedFile);
+          var astResolver = new CSharpAstResolver(compilation, syntaxTrees[parsedFile], (CSharpUnresolvedFile) parsedFile);
           astResolver.ApplyNavigator(unitExtractor);
         }
 
         IAstValidator astValidator = new AstValidator(log, unitInference, argumentsFinder);
-        Parallel.ForEach(dict.Values, astValidator.Validate);
+        Parallel.ForEach(syntaxTrees.Values, astValidator.Validate);
       }
       catch (AggregateException aggregate)
       {
