@@ -30,7 +30,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 				{
 					// Matched by full type name, since the attribute belongs to the analysed
 					// assemblies and not to this validator.
-					if(ua.AttributeType.FullName == "ElnoRen.UnitsOfMeasure.UnitDescriptionAttribute")
+					if(ua.AttributeType.FullName == typeof(UnitDescriptionAttribute).FullName)
 						unitDescriptions.Add(new UnitDescription(ua, unitParser, Log));
 				}
 			}

@@ -99,7 +99,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
       {
         foreach (var attribute in assembly.AssemblyAttributes)
         {
-          if (attribute.AttributeType.FullName == "ElnoRen.UnitsOfMeasure.UnitDefinitionAttribute")
+          if (attribute.AttributeType.FullName == typeof(UnitDefinitionAttribute).FullName)
           {
             var symbol = attribute.PositionalArguments[0].ConstantValue as string;
             var description = attribute.PositionalArguments[1].ConstantValue as string;
