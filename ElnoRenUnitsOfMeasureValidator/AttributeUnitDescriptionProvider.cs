@@ -29,9 +29,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
                 // code's type system rather than loaded types.
                 if (attribute.AttributeType.FullName == typeof(UnitAttribute).FullName)
                 {
-                    var majorArguments = attribute.PositionalArguments;
-
-                    string unitString = (string)majorArguments[0].ConstantValue;
+                    string unitString = (string)attribute.PositionalArguments[0].ConstantValue;
                     Unit unit = unitParser.TryParse(unitString);
                     // An unparsable unit is only a warning and still gives a StaticUnit holding
                     // null.
@@ -44,9 +42,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
                 }
                 else if (attribute.AttributeType.FullName == typeof(DynamicUnitAttribute).FullName)
                 {
-                    var majorArguments = attribute.PositionalArguments;
-
-                    string unitString = (string)majorArguments[0].ConstantValue;
+                    string unitString = (string)attribute.PositionalArguments[0].ConstantValue;
                     return new DynamicUnit(unitString, attribute.Region);
                 }
                 else if (attribute.AttributeType.FullName == typeof(UnitStringAttribute).FullName)

@@ -102,10 +102,9 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 			var dynamicUnit = t as DynamicUnit;
 			if(dynamicUnit != null)
 			{
-				var unit = dynamicUnit.UnitString;
 				// An explicit region from the caller wins, so errors point at the call site and
 				// not at the unit description.
-				return ResolveUnit(resolved, resolvedInputs, arguments, targetUnit, region != DomRegion.Empty ? region : dynamicUnit.Region, unit, localUnitParser);
+				return ResolveUnit(resolved, resolvedInputs, arguments, targetUnit, region != DomRegion.Empty ? region : dynamicUnit.Region, dynamicUnit.UnitString, localUnitParser);
 			}
 			return null;
 		}

@@ -149,7 +149,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
             }
             // A parameter gets a unit only when it already has a shared element annotation and the
             // inferred unit is not null.
-            var parField = (ISharedElement) parameterDeclaration.Annotation(typeof(ISharedElement));
+            var parField = parameterDeclaration.Annotation<ISharedElement>();
             if (parField != null)
             {
               parField.UnitDescription = new SimpleUnitDescription(Log, argumentUnit);

@@ -153,7 +153,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
 
         var parsedFiles = unitValidationContext.ParseFiles(this.files);
 
-        var projectContent = (IProjectContent) new CSharpProjectContent();
+        IProjectContent projectContent = new CSharpProjectContent();
 
         var syntaxTrees = new Dictionary<IUnresolvedFile, SyntaxTree>();
         foreach (var file in parsedFiles)

@@ -18,11 +18,8 @@ namespace ElnoRen.UnitsOfMeasure.Validator
     public IUnitParser UnitParser { get; private set; }
 
     private readonly CachedFactory<string, string, IUnresolvedAssembly> assemblyCache =
-      new CachedFactory<string, string, IUnresolvedAssembly>(parameter =>
-                                                               {
-                                                                 var loader = new CecilLoader(false);
-                                                                 return loader.LoadAssemblyFile(parameter);
-                                                               }, 4, TimeSpan.FromMinutes(5));
+      new CachedFactory<string, string, IUnresolvedAssembly>(parameter => new CecilLoader(false).LoadAssemblyFile(parameter),
+                                                             4, TimeSpan.FromMinutes(5));
 
     public UnitValidationContext(IUnitParser unitParser)
     {

@@ -46,9 +46,7 @@ namespace ElnoRen.UnitsOfMeasure.Validator
                     unitValidationContext = UnitValidation.CreateNewContext(parser);
                 }
             }
-            var filesArray = GetFiles();
-            var referencesArray = GetReferences();
-            return UnitValidation.Validate(filesArray, referencesArray, new MsBuildLog(Log), unitValidationContext);
+            return UnitValidation.Validate(GetFiles(), GetReferences(), new MsBuildLog(Log), unitValidationContext);
         }
     }
 }
