@@ -90,8 +90,8 @@ namespace ElnoRen.UnitsOfMeasure.Validator
       new CachedFactory<string, string, KeyValuePair<IUnresolvedFile, SyntaxTree>>(ParseFile, 4, TimeSpan.FromMinutes(5));
 
     /// <summary>
-    /// Reads and parses every file on each call, in parallel; the result keeps the order of
-    /// filePaths.
+    /// Reads and parses every file on each call, in parallel; the result need not keep the order
+    /// of filePaths.
     /// </summary>
     public KeyValuePair<IUnresolvedFile, SyntaxTree>[] ParseFiles(string[] filePaths)
     {
